@@ -8,6 +8,7 @@ namespace TwitterInAnApp
 		public static readonly Color DarkBackColor = Color.FromArgb(21, 32, 43);
 		public static readonly Color DarkForeColor = Color.FromArgb(225, 232, 237);
 		public static readonly Color DarkLinkColor = Color.FromArgb(29, 161, 242);
+		private static readonly Color DefaultLinkColor = new ToolStripLabel().LinkColor;
 
 		/// <summary>
 		/// Gives the control and its children the dark colours when the dark theme is enabled, else the default ones
@@ -46,7 +47,7 @@ namespace TwitterInAnApp
 			}
 			if (label != null)
 			{
-				label.LinkColor = Configuration.EnableDarkTheme ? DarkLinkColor : Color.Empty;
+				label.LinkColor = Configuration.EnableDarkTheme ? DarkLinkColor : DefaultLinkColor;
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace TwitterInAnApp
 
 		protected override void OnRenderItemText(ToolStripItemTextRenderEventArgs e)
 		{
-			e.TextColor = e.Item.Selected ? Theme.DarkLinkColor : Theme.DarkForeColor;
+			e.TextColor = !e.Item.Enabled ? SystemColors.GrayText : e.Item.Selected ? Theme.DarkLinkColor : Theme.DarkForeColor;
 			base.OnRenderItemText(e);
 		}
 

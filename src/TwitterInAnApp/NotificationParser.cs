@@ -59,14 +59,18 @@ namespace TwitterInAnApp
 					Configuration.NotificationsTracker.SetLastDataKey(containerId, highestKey.ToString());
 				}
 			}
-			return Checked(hasColumns, hasNew, ref isStartupCheck);
+			if (hasColumns && !hasNew)
+			{
+				isStartupCheck = false;
+			}
+			return hasNew;
 		}
 
 		/// <summary>
 		/// Reads the notification count of Facebook's mobile site from the page source and adds a notification when it is above 0 and has changed.
 		/// </summary>
 		/// <returns>True if the count is new (with showAll, if it is above 0).</returns>
-		/// <param name="isStartupCheck">Set to false once the count has been read and it was not new.</param>
+		/// <param name="isStartupCheck">Left as it is: the TweetDeck columns end the start-up check.</param>
 		/// <param name="showAll">Adds the count whenever it is above 0, and remembers nothing.</param>
 		public static bool HasNewFacebookNotifications(string source, ref bool isStartupCheck, bool showAll)
 		{
@@ -85,7 +89,7 @@ namespace TwitterInAnApp
 			{
 				Configuration.NotificationsTracker.SetLastDataKey(FacebookContainerId, count.ToString());
 			}
-			return Checked(hasCount, hasNew, ref isStartupCheck);
+			return hasNew;
 		}
 
 		private static long GetLastKey(string containerId)
@@ -99,15 +103,6 @@ namespace TwitterInAnApp
 		{
 			HtmlNode node = item.SelectSingleNode(path);
 			return node == null ? string.Empty : HtmlEntity.DeEntitize(node.InnerText).Trim();
-		}
-
-		private static bool Checked(bool hasRead, bool hasNew, ref bool isStartupCheck)
-		{
-			if (hasRead && !hasNew)
-			{
-				isStartupCheck = false;
-			}
-			return hasNew;
 		}
 	}
 }

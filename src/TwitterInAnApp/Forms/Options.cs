@@ -75,7 +75,7 @@ namespace TwitterInAnApp
 			this.AcceptButton = btnOK;
 			this.CancelButton = btnCancel;
 			this.Text = "Options";
-			this.ClientSize = new Size(380, 640);
+			this.ClientSize = new Size(380, 700);
 			this.FormBorderStyle = FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;
