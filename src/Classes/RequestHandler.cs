@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using CefSharp;
@@ -15,7 +16,14 @@ namespace TwitterInAnApp
 			bool toOtherSite = userGesture && !isRedirect && GetSite(request.Url) != GetSite(browserControl.Address);
 			if (toOtherSite)
 			{
-				Process.Start(request.Url);
+				try
+				{
+					Process.Start(request.Url);
+				}
+				catch (Win32Exception)
+				{
+					// No program here opens links (Mono without a URL handler): the link still stays out of the app
+				}
 			}
 			return toOtherSite;
 		}
