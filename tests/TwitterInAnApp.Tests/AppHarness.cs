@@ -29,7 +29,34 @@ namespace TwitterInAnApp.Tests
 		private static readonly string Sites = Path.Combine(Home, "sites");
 		private static readonly Dictionary<PropertyInfo, object> Defaults = typeof(Configuration).GetProperties(BindingFlags.Public | BindingFlags.Static).ToDictionary(p => p, p => p.GetValue(null));
 
+		private static readonly System.Collections.Concurrent.BlockingCollection<Action> UiWork = new System.Collections.Concurrent.BlockingCollection<Action>();
+		private static Thread _uiThread = null;
 		private static bool _hasRun = false;
+
+		public static void Run(Action test)
+		{
+			Reset();
+			if (!_hasRun)
+			{
+				// The program's first run also makes it the entry assembly, whose folder holds the tray icons
+				RunMain(app => Field<ToolStripMenuItem>(app, "mnuExit").PerformClick());
+				Reset();
+			}
+			OnUiThread(() =>
+			{
+				try
+				{
+					test();
+				}
+				finally
+				{
+					foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+					{
+						form.Dispose();
+					}
+				}
+			});
+		}
 
 		private static void Reset()
 		{
@@ -48,31 +75,33 @@ namespace TwitterInAnApp.Tests
 		}
 
 		/// <summary>
-		/// Runs the program through its Main on a thread of its own; once its page is loaded, the action gets its window, on its thread, and ends the program.
+		/// Runs the program through its Main; once its page is loaded, the action gets its window, on its thread, and ends the program.
 		/// </summary>
 		public static void RunMain(Action<TwitterInAnApp> whileRunning)
 		{
 			_hasRun = true;
-			Thread main = new Thread(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(TwitterInAnApp).Assembly.Location));
-			main.SetApartmentState(ApartmentState.STA);
-			main.Start();
-			TwitterInAnApp app = null;
-			Assert.True(SpinWait.SpinUntil(() => (app = Application.OpenForms.OfType<TwitterInAnApp>().FirstOrDefault()) != null && app.IsHandleCreated, 20000));
 			Exception failure = null;
-			app.Invoke(new MethodInvoker(delegate()
+			Task driver = Task.Run(() =>
 			{
-				try
+				TwitterInAnApp app = null;
+				SpinWait.SpinUntil(() => (app = Application.OpenForms.OfType<TwitterInAnApp>().FirstOrDefault()) != null && app.IsHandleCreated);
+				app.Invoke(new MethodInvoker(delegate()
 				{
-					ChromiumWebBrowser browser = Field<ChromiumWebBrowser>(app, "_twitterBrowser");
-					Pump(() => browser.IsBrowserInitialized && !browser.IsLoading);
-					whileRunning(app);
-				}
-				catch (Exception ex)
-				{
-					failure = ex;
-				}
-			}));
-			Assert.True(main.Join(20000));
+					try
+					{
+						ChromiumWebBrowser browser = Field<ChromiumWebBrowser>(app, "_twitterBrowser");
+						Pump(() => browser.IsBrowserInitialized && !browser.IsLoading);
+						whileRunning(app);
+					}
+					catch (Exception ex)
+					{
+						failure = ex;
+						Field<ToolStripMenuItem>(app, "mnuExit").PerformClick();
+					}
+				}));
+			});
+			OnUiThread(() => AppDomain.CurrentDomain.ExecuteAssembly(typeof(TwitterInAnApp).Assembly.Location));
+			driver.Wait();
 			if (failure != null)
 			{
 				ExceptionDispatchInfo.Capture(failure).Throw();
@@ -80,38 +109,39 @@ namespace TwitterInAnApp.Tests
 		}
 
 		/// <summary>
-		/// Runs a test on a UI thread with a clean home and the default settings, as a new user starts.
+		/// Runs the action on the one UI thread of the tests: Mono's WinForms hands all awaited work to the thread that first asked for it
 		/// </summary>
-		public static void Run(Action test)
+		private static void OnUiThread(Action action)
 		{
-			Reset();
-			if (!_hasRun)
+			if (_uiThread == null)
 			{
-				// The program's first run also makes it the entry assembly, whose folder holds the tray icons
-				RunMain(app => Field<ToolStripMenuItem>(app, "mnuExit").PerformClick());
-				Reset();
+				_uiThread = new Thread(() =>
+				{
+					foreach (Action work in UiWork.GetConsumingEnumerable())
+					{
+						work();
+					}
+				});
+				_uiThread.SetApartmentState(ApartmentState.STA);
+				_uiThread.IsBackground = true;
+				_uiThread.Start();
 			}
-
 			Exception failure = null;
-			Thread thread = new Thread(() =>
+			ManualResetEventSlim done = new ManualResetEventSlim();
+			UiWork.Add(() =>
 			{
-				SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 				try
 				{
-					test();
+					SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+					action();
 				}
 				catch (Exception ex)
 				{
 					failure = ex;
 				}
-				foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-				{
-					form.Dispose();
-				}
+				done.Set();
 			});
-			thread.SetApartmentState(ApartmentState.STA);
-			thread.Start();
-			thread.Join();
+			done.Wait();
 			if (failure != null)
 			{
 				ExceptionDispatchInfo.Capture(failure).Throw();
