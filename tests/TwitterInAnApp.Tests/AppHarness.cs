@@ -178,9 +178,7 @@ namespace TwitterInAnApp.Tests
 
 		public static object Call(object target, string name, params object[] args)
 		{
-			Type type = target as Type ?? target.GetType();
-			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Public | (target is Type ? BindingFlags.Static : BindingFlags.Instance);
-			return type.GetMethod(name, flags).Invoke(target is Type ? null : target, args);
+			return target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
 		}
 
 		/// <summary>
