@@ -29,13 +29,11 @@ namespace TwitterInAnApp
 		public static bool HasNewTwitterNotifications(string source, ref bool isStartupCheck, bool showAll)
 		{
 			bool hasNew = false;
-			bool hasColumns = false;
 			HtmlDocument doc = new HtmlDocument { OptionEmptyCollection = true };
 			doc.LoadHtml(source);
 			HtmlNodeCollection columns = doc.DocumentNode.SelectNodes("//section[contains(@class,'js-column')][.//header//*[contains(@class,'icon-notifications') or contains(@class,'icon-mention')]]");
 			foreach (HtmlNode column in columns)
 			{
-				hasColumns = true;
 				string containerId = column.GetAttributeValue("data-column", string.Empty);
 				long lastKey = GetLastKey(containerId);
 				long highestKey = lastKey;
@@ -59,7 +57,7 @@ namespace TwitterInAnApp
 					Configuration.NotificationsTracker.SetLastDataKey(containerId, highestKey.ToString());
 				}
 			}
-			if (hasColumns && !hasNew)
+			if (columns.Count > 0 && !hasNew)
 			{
 				isStartupCheck = false;
 			}

@@ -50,9 +50,13 @@ namespace CefSharp.WinForms
 		public void Load(string url)
 		{
 			bool cancelled = this.RequestHandler != null && this.RequestHandler.OnBeforeBrowse(this, this, this, new Request(url), false, false);
-			if (cancelled || !this.IsBrowserInitialized)
+			if (cancelled)
 			{
-				this.Address = cancelled ? this.Address : url;
+				return;
+			}
+			if (!this.IsBrowserInitialized)
+			{
+				this.Address = url;
 				return;
 			}
 			this.SetLoading(true);
@@ -153,10 +157,11 @@ namespace CefSharp.WinForms
 				}
 				if (scheme != null)
 				{
-					IResourceHandler handler = scheme.SchemeHandlerFactory.Create(this, this, uri.Scheme, new Request(url));
+					Request request = new Request(url);
+					IResourceHandler handler = scheme.SchemeHandlerFactory.Create(this, this, uri.Scheme, request);
 					long length;
 					string redirectUrl;
-					bool handled = handler != null && handler.ProcessRequestAsync(new Request(url), page);
+					bool handled = handler != null && handler.ProcessRequestAsync(request, page);
 					Stream stream = handled ? handler.GetResponse(page, out length, out redirectUrl) : null;
 					page.Data = stream == null ? new byte[0] : new BinaryReader(stream).ReadBytes((int)stream.Length);
 				}
