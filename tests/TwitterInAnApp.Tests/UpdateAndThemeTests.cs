@@ -28,13 +28,18 @@ namespace TwitterInAnApp.Tests
 		}
 
 		[Fact]
-		public void NewerVersionOnTheServer_IsOffered_ThenDownloadedAndUnpacked()
+		public void NewerVersionOnTheServer_IsOffered_ThenDownloadedAndUnpackedInsideItsFolder()
 		{
 			MemoryStream zip = new MemoryStream();
 			using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-			using (StreamWriter entry = new StreamWriter(archive.CreateEntry("readme.txt").Open()))
 			{
-				entry.Write("release notes");
+				foreach (string name in new[] { "../outside.txt", "docs/notes.txt", "readme.txt" })
+				{
+					using (StreamWriter entry = new StreamWriter(archive.CreateEntry(name).Open()))
+					{
+						entry.Write("release notes");
+					}
+				}
 			}
 			using (HttpListener server = Serve(new Dictionary<string, byte[]>
 			{
@@ -53,6 +58,8 @@ namespace TwitterInAnApp.Tests
 
 					string unpacked = Path.Combine(Downloads, "twitterinanapp_99_0_0_0", "readme.txt");
 					Pump(() => File.Exists(unpacked) && File.ReadAllText(unpacked) == "release notes");
+					Assert.True(File.Exists(Path.Combine(Downloads, "twitterinanapp_99_0_0_0", "docs", "notes.txt")));
+					Assert.False(File.Exists(Path.Combine(Downloads, "outside.txt")));
 				});
 			}
 		}

@@ -1433,7 +1433,13 @@ namespace TwitterInAnApp
 								ZipEntry zipEntry;
 								while ((zipEntry = zipInputStream.GetNextEntry()) != null)
 								{
-									string targetFolder = extractFolder;
+									string entryPath = Path.GetFullPath(Path.Combine(extractFolder, zipEntry.Name));
+									bool outsideFolder = !entryPath.StartsWith(extractFolder + Path.DirectorySeparatorChar);
+									if (outsideFolder)
+									{
+										continue;
+									}
+									string targetFolder = Path.GetDirectoryName(entryPath);
 									string entryFileName = Path.GetFileName(zipEntry.Name);
 									bool hasTargetFolder = targetFolder.Length > 0;
 									if (hasTargetFolder)
@@ -1447,7 +1453,7 @@ namespace TwitterInAnApp
 									bool isFile = entryFileName != string.Empty;
 									if (isFile)
 									{
-										using (FileStream fileStream = File.Create(string.Format("{0}\\{1}", targetFolder, zipEntry.Name)))
+										using (FileStream fileStream = File.Create(Path.Combine(targetFolder, entryFileName)))
 										{
 											int bytesRead = 2048;
 											byte[] buffer = new byte[2048];
