@@ -1,6 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
+using CefSharp;
 using CefSharp.WinForms;
 using Xunit;
 using static TwitterInAnApp.Tests.AppHarness;
@@ -9,6 +14,49 @@ namespace TwitterInAnApp.Tests
 {
 	public class PageFeatureTests
 	{
+		private class FramedPage : IWebBrowser, IBrowser
+		{
+			public List<string> Sources = new List<string>();
+
+			public string Address { get { return "https://t.co/clip"; } }
+			public IFrame MainFrame { get { return this.GetFrame(0); } }
+
+			public IFrame GetMainFrame()
+			{
+				return this.MainFrame;
+			}
+
+			public IBrowser GetBrowser()
+			{
+				return this;
+			}
+
+			public List<long> GetFrameIdentifiers()
+			{
+				return Enumerable.Range(0, this.Sources.Count).Select(i => (long)i).ToList();
+			}
+
+			public IFrame GetFrame(long identifier)
+			{
+				return new Frame { Source = this.Sources[(int)identifier] };
+			}
+		}
+
+		private class Frame : IFrame
+		{
+			public string Source;
+
+			public Task<string> GetSourceAsync()
+			{
+				return Task.FromResult(this.Source);
+			}
+
+			public Task<JavascriptResponse> EvaluateScriptAsync(string script, TimeSpan? timeout = null)
+			{
+				throw new NotSupportedException();
+			}
+		}
+
 		[Fact]
 		public void AfterLoad_VideoLinksAreHooked_AndConversationLinksRemovedOnlyWhenAsked()
 		{
@@ -75,6 +123,9 @@ namespace TwitterInAnApp.Tests
 			{
 				mediaPlayerVersion.SetValue(null, null);
 			}
+
+			FramedPage framedPage = new FramedPage { Sources = { "<div class=\"video-display\"><video src=\"https://video.example/framed.mp4\"></video></div>", "<p>Related</p>" } };
+			Assert.Equal("https://video.example/framed.mp4", VideoAnalyzer.GetTwitterVideoUrl(framedPage).Result);
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace TwitterInAnApp{
 					}
 					
 					hasDisplay = source.IndexOf("video-display") > -1;
-					if (_cancelCurrentAnalysis)
+					if (hasDisplay || _cancelCurrentAnalysis)
 					{
 						break;
 					}
