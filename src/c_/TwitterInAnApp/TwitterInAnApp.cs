@@ -159,8 +159,11 @@ namespace TwitterInAnApp
 
 		private void _facebookBrowser_LoadingStateChanged(object sender, LoadingStateChangedEventArgs e)
 		{
-			this.AfterFacebookDocumentLoaded();
-			this.UpdateUI();
+			base.BeginInvoke(new MethodInvoker(delegate()
+			{
+				this.AfterFacebookDocumentLoaded();
+				this.UpdateUI();
+			}));
 		}
 
 		public TwitterInAnApp()
