@@ -210,7 +210,10 @@ namespace TwitterInAnApp
 					SchemeName = "custom",
 					SchemeHandlerFactory = new CustomSchemeHandlerFactory()
 				});
-				cefSettings.RemoteDebuggingPort = 8088;
+				if (Configuration.EnableDevTools)
+				{
+					cefSettings.RemoteDebuggingPort = 8088;
+				}
 				cefSettings.CefCommandLineArgs.Add("disable-gpu", "1");
 				cefSettings.CefCommandLineArgs.Add("allow-running-insecure-content", "1");
 				cefSettings.CefCommandLineArgs.Add("enable-media-stream", "1");
