@@ -2,19 +2,21 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CefSharp;
 
 namespace TwitterInAnApp
 {
 	/// <summary>
-	/// Opens the links that the user clicks to another site in the system's browser, keeping the app on its page
+	/// Opens the web links that the user clicks to another site in the system's browser, keeping the app on its page
 	/// </summary>
 	public class RequestHandler : IRequestHandler
 	{
 		public bool OnBeforeBrowse(IWebBrowser browserControl, IBrowser browser, IFrame frame, IRequest request, bool userGesture, bool isRedirect)
 		{
 			bool toOtherSite = userGesture && !isRedirect && GetSite(request.Url) != GetSite(browserControl.Address);
-			if (toOtherSite)
+			bool isWebLink = Regex.IsMatch(request.Url, "^https?://", RegexOptions.IgnoreCase);
+			if (toOtherSite && isWebLink)
 			{
 				try
 				{
