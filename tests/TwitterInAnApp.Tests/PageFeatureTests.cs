@@ -99,7 +99,7 @@ namespace TwitterInAnApp.Tests
 		}
 
 		[Fact]
-		public void VideoLinkFromThePage_PlaysTheVideoFoundBehindIt()
+		public async Task VideoLinkFromThePage_PlaysTheVideoFoundBehindIt()
 		{
 			FieldInfo mediaPlayerVersion = typeof(Configuration).GetField("_installedMPVersion", BindingFlags.NonPublic | BindingFlags.Static);
 			mediaPlayerVersion.SetValue(null, "12.0.7601");
@@ -125,7 +125,7 @@ namespace TwitterInAnApp.Tests
 			}
 
 			FramedPage framedPage = new FramedPage { Sources = { "<div class=\"video-display\"><video src=\"https://video.example/framed.mp4\"></video></div>", "<p>Related</p>" } };
-			Assert.Equal("https://video.example/framed.mp4", VideoAnalyzer.GetTwitterVideoUrl(framedPage).Result);
+			Assert.Equal("https://video.example/framed.mp4", await VideoAnalyzer.GetTwitterVideoUrl(framedPage));
 		}
 	}
 }
