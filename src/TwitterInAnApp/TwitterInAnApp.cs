@@ -82,8 +82,7 @@ namespace TwitterInAnApp
 		[SecurityPermission(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.UnmanagedCode)]
 		protected override void WndProc(ref Message m)
 		{
-			int message = m.Msg;
-			if (message == WM_SYSCOMMAND)
+			if (m.Msg == WM_SYSCOMMAND)
 			{
 				int command = m.WParam.ToInt32() & 65520;
 				if (command == SC_MINIMIZE || command == SC_CLOSE)
@@ -142,7 +141,7 @@ namespace TwitterInAnApp
 			this.splitterMain.Panel2.Controls.Add(this._facebookBrowser);
 			if (Configuration.EnableFacebook)
 			{
-				this.splitterMain.SplitterDistance = Convert.ToInt32(0.7 * (double)base.Width);
+				this.splitterMain.SplitterDistance = Convert.ToInt32(0.7 * base.Width);
 				this.splitterMain.Panel1.Controls.Add(this._twitterBrowser);
 				this._facebookBrowser.Visible = true;
 				this.splitterMain.Visible = true;
@@ -385,13 +384,11 @@ namespace TwitterInAnApp
 		private async void _twitterBrowser_LoadingStateChanged(object sender, LoadingStateChangedEventArgs e)
 		{
 			this.EnableRefresh(false);
-			bool isLoading = e.IsLoading;
-			if (!isLoading)
+			if (!e.IsLoading)
 			{
 				this.AfterDocumentLoaded();
 				this.GetBrowserNotificationSound();
-				bool enableObserverMode = Configuration.EnableObserverMode;
-				if (enableObserverMode)
+				if (Configuration.EnableObserverMode)
 				{
 					this.EnableObserverMode();
 				}
@@ -402,18 +399,14 @@ namespace TwitterInAnApp
 		{
 			string linkElement = "<link rel=\"stylesheet\" type=\"text/css\" href=\"file://twitterinanappcustom.css\">";
 			string jsDec = string.Format("(function() {{ $('head').append('{0}'); return true;}}) ();", linkElement);
-			JavascriptResponse responseResult = await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(jsDec, null);
-			JavascriptResponse javascriptResponse = responseResult;
-			bool success = javascriptResponse.Success;
+			await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(jsDec, null);
 		}
 
 		private async void SetWindowWidth(object intWidth)
 		{
-			bool invokeRequired = base.InvokeRequired;
-			if (invokeRequired)
+			if (base.InvokeRequired)
 			{
-				ParameterizedThreadStart method = new ParameterizedThreadStart(this.SetWindowWidth);
-				base.Invoke(method, new object[]
+				base.Invoke(new ParameterizedThreadStart(this.SetWindowWidth), new object[]
 				{
 					intWidth
 				});
@@ -423,9 +416,8 @@ namespace TwitterInAnApp
 				bool hasWidth = intWidth != null;
 				if (hasWidth)
 				{
-					string intText = intWidth.ToString();
 					int width = 0;
-					int.TryParse(intText, out width);
+					int.TryParse(intWidth.ToString(), out width);
 					bool isPositive = width > 0;
 					if (isPositive)
 					{
@@ -437,11 +429,9 @@ namespace TwitterInAnApp
 
 		private async void EnableRefresh(object isEnabled)
 		{
-			bool invokeRequired = base.InvokeRequired;
-			if (invokeRequired)
+			if (base.InvokeRequired)
 			{
-				ParameterizedThreadStart method = new ParameterizedThreadStart(this.EnableRefresh);
-				base.Invoke(method, new object[]
+				base.Invoke(new ParameterizedThreadStart(this.EnableRefresh), new object[]
 				{
 					isEnabled
 				});
@@ -477,8 +467,7 @@ namespace TwitterInAnApp
 
 		private void TwitterInAnApp_Activated(object sender, EventArgs e)
 		{
-			bool isStartupHide = this._startupHide;
-			if (isStartupHide)
+			if (this._startupHide)
 			{
 				this._startupHide = false;
 				base.Hide();
@@ -492,8 +481,7 @@ namespace TwitterInAnApp
 			if (userClosing)
 			{
 				e.Cancel = !this._allowClose;
-				bool enableCloseToTray = Configuration.EnableCloseToTray;
-				if (enableCloseToTray)
+				if (Configuration.EnableCloseToTray)
 				{
 					base.Hide();
 				}
@@ -548,8 +536,7 @@ namespace TwitterInAnApp
 			{
 				base.Show();
 			}
-			bool enableObserverMode = Configuration.EnableObserverMode;
-			if (enableObserverMode)
+			if (Configuration.EnableObserverMode)
 			{
 				base.WindowState = FormWindowState.Maximized;
 			}
@@ -580,8 +567,7 @@ namespace TwitterInAnApp
 			bool optionsHidden = !this._optionsWindows.Visible;
 			if (optionsHidden)
 			{
-				DialogResult dialogResult = this._optionsWindows.ShowDialog();
-				bool accepted = dialogResult == DialogResult.OK;
+				bool accepted = this._optionsWindows.ShowDialog() == DialogResult.OK;
 				if (accepted)
 				{
 					this.SetupAppBehaviour(Configuration.TargetSite != targetSite, Configuration.AutoSizeToContent != autoSizeToContent);
@@ -605,8 +591,7 @@ namespace TwitterInAnApp
 					}
 					else
 					{
-						bool enableDarkTheme2 = Configuration.EnableDarkTheme;
-						if (enableDarkTheme2)
+						if (Configuration.EnableDarkTheme)
 						{
 							this.toolStrip1.Renderer = new ToolstripRenderer();
 						}
@@ -655,8 +640,7 @@ namespace TwitterInAnApp
 
 		public void ShowVideoPlayer(object videoLink)
 		{
-			bool mediaPlayerInstalled = Configuration.IsMediaPlayerInstalled();
-			if (mediaPlayerInstalled)
+			if (Configuration.IsMediaPlayerInstalled())
 			{
 				bool isShortLink = videoLink.ToString().Contains("t.co");
 				if (isShortLink)
@@ -699,8 +683,7 @@ namespace TwitterInAnApp
 			bool isNormalState = base.WindowState != FormWindowState.Maximized && base.WindowState != FormWindowState.Minimized;
 			if (isNormalState)
 			{
-				bool autoSizeToContent = Configuration.AutoSizeToContent;
-				if (autoSizeToContent)
+				if (Configuration.AutoSizeToContent)
 				{
 					Configuration.LastWidth = -1;
 					Configuration.LastHeight = -1;
@@ -730,11 +713,9 @@ namespace TwitterInAnApp
 			if (intervalElapsed)
 			{
 				this._notificationElapsedTimer = 0;
-				bool enableFacebook = Configuration.EnableFacebook;
-				if (enableFacebook)
+				if (Configuration.EnableFacebook)
 				{
-					bool isBrowserInitialized = this._facebookBrowser.IsBrowserInitialized;
-					if (isBrowserInitialized)
+					if (this._facebookBrowser.IsBrowserInitialized)
 					{
 						this._facebookBrowser.Reload();
 					}
@@ -768,8 +749,7 @@ namespace TwitterInAnApp
 			
 			();";
             JavascriptResponse response = await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(script, null);
-			bool success = response.Success;
-			if (success)
+			if (response.Success)
 			{
 				this._defaultNotificationSound = response.Result.ToString();
 				bool noPlayer = this._player == null;
@@ -821,15 +801,13 @@ namespace TwitterInAnApp
 				bool hasResult = javascriptResponse.Result != null;
 				if (hasResult)
 				{
-					string widthText = javascriptResponse.Result.ToString();
 					int contentWidth = 0;
-					int.TryParse(widthText, out contentWidth);
+					int.TryParse(javascriptResponse.Result.ToString(), out contentWidth);
 					bool isPositive = contentWidth > 0;
 					if (isPositive)
 					{
 						this.EnableRefresh(true);
-						bool autoSizeToContent = Configuration.AutoSizeToContent;
-						bool resizeWindow = autoSizeToContent && !Configuration.EnableObserverMode;
+						bool resizeWindow = Configuration.AutoSizeToContent && !Configuration.EnableObserverMode;
 						if (resizeWindow)
 						{
 							this.SetWindowWidth(contentWidth);
@@ -874,16 +852,14 @@ namespace TwitterInAnApp
 
 			";
             this.EnableObserverModeBorder();
-            JavascriptResponse javascriptResponse = await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(script, null);
+            await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(script, null);
 		}
 
 		private void EnableObserverModeBorder()
 		{
-			bool invokeRequired = base.InvokeRequired;
-			if (invokeRequired)
+			if (base.InvokeRequired)
 			{
-				ThreadStart method = new ThreadStart(this.EnableObserverModeBorder);
-				base.Invoke(method);
+				base.Invoke(new ThreadStart(this.EnableObserverModeBorder));
 			}
 			else
 			{
@@ -894,11 +870,9 @@ namespace TwitterInAnApp
 
 		private void DisableObserverModeBorder()
 		{
-			bool invokeRequired = base.InvokeRequired;
-			if (invokeRequired)
+			if (base.InvokeRequired)
 			{
-				ThreadStart method = new ThreadStart(this.DisableObserverModeBorder);
-				base.Invoke(method);
+				base.Invoke(new ThreadStart(this.DisableObserverModeBorder));
 			}
 			else
 			{
@@ -940,7 +914,7 @@ namespace TwitterInAnApp
 
 			";
             this.DisableObserverModeBorder();
-            JavascriptResponse javascriptResponse = await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(script, null);
+            await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(script, null);
 		}
 
 		private async void CheckCSSInjection()
@@ -967,8 +941,7 @@ namespace TwitterInAnApp
 			();
 
 			";
-            JavascriptResponse javascriptResponse = await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(script, null);
-			bool success = javascriptResponse.Success;
+            await this._twitterBrowser.GetMainFrame().EvaluateScriptAsync(script, null);
 		}
 
 		private async Task UpdateUI()
@@ -979,20 +952,16 @@ namespace TwitterInAnApp
 				string facebookSource = string.Empty;
 				bool hasTwitterNotifications = false;
 				bool hasFacebookNotifications = false;
-				bool isBrowserInitialized = this._twitterBrowser.IsBrowserInitialized;
-				if (isBrowserInitialized)
+				if (this._twitterBrowser.IsBrowserInitialized)
 				{
-					bool isLoading = this._twitterBrowser.IsLoading;
-					if (!isLoading)
+					if (!this._twitterBrowser.IsLoading)
 					{
 						twitterSource = await this._twitterBrowser.GetBrowser().MainFrame.GetSourceAsync();
 					}
 				}
-				bool isFacebookInitialized = this._facebookBrowser.IsBrowserInitialized;
-				if (isFacebookInitialized)
+				if (this._facebookBrowser.IsBrowserInitialized)
 				{
-					bool isFacebookLoading = this._facebookBrowser.IsLoading;
-					if (!isFacebookLoading)
+					if (!this._facebookBrowser.IsLoading)
 					{
 						facebookSource = await this._facebookBrowser.GetBrowser().MainFrame.GetSourceAsync();
 					}
@@ -1007,11 +976,10 @@ namespace TwitterInAnApp
 				{
 					hasFacebookNotifications = NotificationParser.HasNewFacebookNotifications(facebookSource, ref this._isStartupCheck, false);
 				}
-				bool isStartupCheck = this._isStartupCheck;
 				bool hasNewNotifications = hasTwitterNotifications || hasFacebookNotifications;
 				if (hasNewNotifications)
 				{
-					bool shouldNotify = !ApplicationUtility.ApplicationIsActivated() || isStartupCheck || Configuration.NotifyWhenFocussed;
+					bool shouldNotify = !ApplicationUtility.ApplicationIsActivated() || this._isStartupCheck || Configuration.NotifyWhenFocussed;
 					if (shouldNotify)
 					{
 						bool hasNotifications = NotificationParser.Notifications.Count > 0;
@@ -1022,12 +990,10 @@ namespace TwitterInAnApp
 							this.notifyIcon1.Text = Properties.Resources.NewActivityText;
 						}
 						this._doFlash = Configuration.FlashOnMention;
-						bool notifyOnMention = Configuration.NotifyOnMention;
-						if (notifyOnMention)
+						if (Configuration.NotifyOnMention)
 						{
 							this.PlayNotification();
-							bool extendedNotifications = Configuration.ExtendedNotifications;
-							if (extendedNotifications)
+							if (Configuration.ExtendedNotifications)
 							{
 								bool notInitialized = !this._extendedAlertWindow.IsInitialized;
 								if (notInitialized)
@@ -1049,17 +1015,14 @@ namespace TwitterInAnApp
 				{
 					this.BrowserActivated();
 				}
-				bool doFlash = this._doFlash;
-				if (doFlash)
+				if (this._doFlash)
 				{
 					FlashWindow.Flash(this);
 				}
-				bool autoPurge = this.btnAutoPurge.Checked;
-				if (autoPurge)
+				if (this.btnAutoPurge.Checked)
 				{
 					ColumnAnalyzer.PurgeTwitterContent(this._twitterBrowser, twitterSource);
-					bool enableFacebook = Configuration.EnableFacebook;
-					if (enableFacebook)
+					if (Configuration.EnableFacebook)
 					{
 						ColumnAnalyzer.PurgeFacebookContent(this._facebookBrowser, facebookSource);
 					}
@@ -1093,8 +1056,7 @@ namespace TwitterInAnApp
 		private string GetFacebookTargetURL()
 		{
 			string result = string.Empty;
-			Configuration.DestinationSite targetSite = Configuration.TargetSite;
-			if (targetSite == Configuration.DestinationSite.TweetDeck)
+			if (Configuration.TargetSite == Configuration.DestinationSite.TweetDeck)
 			{
 				result = "https://m.facebook.com";
 			}
@@ -1125,8 +1087,7 @@ namespace TwitterInAnApp
 		private void SetupAppBehaviour(bool refreshTargetUrl, bool refreshContentSize)
 		{
 			this.notifyIcon1.ContextMenuStrip = this.mnuAppMenu;
-			bool enableCloseToTray = Configuration.EnableCloseToTray;
-			if (enableCloseToTray)
+			if (Configuration.EnableCloseToTray)
 			{
 				this.btnClose.Text = Properties.Resources.CloseButtonText;
 				this._allowClose = false;
@@ -1214,8 +1175,7 @@ namespace TwitterInAnApp
 		private void _accordionAnimation_Tick(object sender, EventArgs e)
 		{
 			this._animationTimer.Stop();
-			bool autoHideToolbar = Configuration.AutoHideToolbar;
-			if (autoHideToolbar)
+			if (Configuration.AutoHideToolbar)
 			{
 				this.HideToolbar();
 			}
@@ -1259,8 +1219,7 @@ namespace TwitterInAnApp
 
 		private void transition_completed(object sender, Transition.Args e)
 		{
-			bool autoHideToolbar = Configuration.AutoHideToolbar;
-			if (autoHideToolbar)
+			if (Configuration.AutoHideToolbar)
 			{
 				this.panBrowser.Top = 1;
 			}
@@ -1281,8 +1240,7 @@ namespace TwitterInAnApp
 
 		private void ResetAnimationTimer(object sender, EventArgs eventArgs)
 		{
-			bool autoHideToolbar = Configuration.AutoHideToolbar;
-			if (autoHideToolbar)
+			if (Configuration.AutoHideToolbar)
 			{
 				this.CancelAnimationTimer(null, null);
 				this._animationTimer.Start();
@@ -1302,8 +1260,7 @@ namespace TwitterInAnApp
 		{
 			this.btnAutoPurge.Checked = !this.btnAutoPurge.Checked;
 			this.btnAutoPurge.Text = (this.btnAutoPurge.Checked ? "Auto-purge is: ON" : "Auto-purge is: OFF");
-			bool @checked = this.btnAutoPurge.Checked;
-			if (@checked)
+			if (this.btnAutoPurge.Checked)
 			{
 				this.UpdateUI();
 			}
@@ -1323,16 +1280,14 @@ namespace TwitterInAnApp
 		private async void btnTestNotification_Click(object sender, EventArgs e)
 		{
             string source = await this._twitterBrowser.GetBrowser().MainFrame.GetSourceAsync();
-			string twitterNotifications = source;
 			bool notInitialized = !this._extendedAlertWindow.IsInitialized;
 			if (notInitialized)
 			{
-				this._extendedAlertWindow.SetupWindow(twitterNotifications);
+				this._extendedAlertWindow.SetupWindow(source);
 			}
 			bool isStartupCheck = false;
-			bool hasNotifications = NotificationParser.HasNewTwitterNotifications(twitterNotifications, ref isStartupCheck, true);
-			List<NotificationParser.Notification> notifications = NotificationParser.Notifications;
-			this._extendedAlertWindow.Show(this, notifications);
+			NotificationParser.HasNewTwitterNotifications(source, ref isStartupCheck, true);
+			this._extendedAlertWindow.Show(this, NotificationParser.Notifications);
 		}
 
 		private async void CheckForNewVersion()
@@ -1355,10 +1310,8 @@ namespace TwitterInAnApp
 					}
 				}
 			});
-			VersionChecker.VersionState versionState = await Task.Run<VersionChecker.VersionState>(() => VersionChecker.CheckVersion());
-			VersionChecker.VersionState latestVersion = versionState;
-			bool isNewVersion = latestVersion.IsNewVersion;
-			if (isNewVersion)
+			VersionChecker.VersionState latestVersion = await Task.Run<VersionChecker.VersionState>(() => VersionChecker.CheckVersion());
+			if (latestVersion.IsNewVersion)
 			{
                 this.lblNewVersion.Text = string.Format("New version available: v{0}", latestVersion.Version);
                 this.lblNewVersion.Visible = true;
@@ -1431,8 +1384,7 @@ namespace TwitterInAnApp
 						FileInfo remoteFile = new FileInfo(remotePath);
 						FileInfo downloadedFile = new FileInfo(string.Format(downloadPattern, remoteFile.Name));
 						string extractFolder = downloadedFile.FullName.Substring(0, downloadedFile.FullName.IndexOf(downloadedFile.Extension));
-						bool downloadExists = downloadedFile.Exists;
-						if (downloadExists)
+						if (downloadedFile.Exists)
 						{
 							using (ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(downloadedFile.FullName)))
 							{
