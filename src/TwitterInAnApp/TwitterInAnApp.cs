@@ -206,7 +206,7 @@ namespace TwitterInAnApp
 				cefSettings.CachePath = userBrowserCachePath;
 				cefSettings.RegisterScheme(new CefCustomScheme
 				{
-					SchemeName = "custom",
+					SchemeName = CustomSchemeHandlerFactory.SchemeName,
 					SchemeHandlerFactory = new CustomSchemeHandlerFactory()
 				});
 				if (Configuration.EnableDevTools)
