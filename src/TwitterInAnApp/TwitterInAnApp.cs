@@ -1459,7 +1459,7 @@ namespace TwitterInAnApp
 			return stringBuilder.ToString();
 		}
 
-		private void toolStripButton1_Click(object sender, EventArgs e)
+		private void btnFacebookDevTools_Click(object sender, EventArgs e)
 		{
             this._facebookBrowser.ShowDevTools();
         }
@@ -1607,7 +1607,7 @@ namespace TwitterInAnApp
 			resources.ApplyResources(this.btnFacebookDevTools, "btnFacebookDevTools");
 			this.btnFacebookDevTools.Name = "btnFacebookDevTools";
 			this.btnFacebookDevTools.Padding = new Padding(10, 0, 0, 0);
-			this.btnFacebookDevTools.Click += this.toolStripButton1_Click;
+			this.btnFacebookDevTools.Click += this.btnFacebookDevTools_Click;
 			this.labelSplitter.Alignment = ToolStripItemAlignment.Right;
 			this.labelSplitter.Name = "labelSplitter";
 			this.labelSplitter.Padding = new Padding(10, 0, 10, 0);
