@@ -1411,7 +1411,7 @@ namespace TwitterInAnApp
 									bool isFile = entryFileName != string.Empty;
 									if (isFile)
 									{
-										using (FileStream fileStream = File.Create(Path.Combine(targetFolder, entryFileName)))
+										using (FileStream fileStream = File.Create(entryPath))
 										{
 											int bytesRead = 2048;
 											byte[] buffer = new byte[2048];
